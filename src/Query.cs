@@ -274,7 +274,7 @@ namespace Jalnorel.Sdk
         }
 
         /// <summary>
-        /// SqlCount is not copied into the object sent to the service.
+        /// SqlCount is sent as Count, so the service answers the number of rows.
         /// </summary>
         public JSonObject ToJsonObject() {
             var jSonObject = new JSonObject {
@@ -287,6 +287,7 @@ namespace Jalnorel.Sdk
                 Sorting = Sorting,
                 History = IsHistory,
                 Columns = Columns,
+                Count = SqlCount,
             };
             return jSonObject;
         }

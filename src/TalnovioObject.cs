@@ -32,7 +32,7 @@ namespace Jalnorel.Sdk
         /// Both dates are set to the same moment so a new row's create and update times match
         /// exactly.
         /// </summary>
-        public static Insert Insert<T>(string listName, T t) where T : TalnovioBaseList {
+        public static Insert Insert<T>(string listName, T t) where T : UnigateBaseList {
             var now = DateTime.Now;
             t.UpdateDate = now;
             t.CreateDate = now;

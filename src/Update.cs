@@ -240,6 +240,7 @@ namespace Jalnorel.Sdk
                 Columns = Columns,
                 Lists = new List<List>() { List },
                 Filters = Filters,
+                User = SqlUser,
                 Files = this.HttpFileCollection
             };
 

@@ -4,7 +4,6 @@ using System;
 using System.Diagnostics;
 using System.Net;
 using System.Web;
-using UnigateQuery;
 
 namespace Jalnorel.Sdk.Log
 {
@@ -49,7 +48,7 @@ namespace Jalnorel.Sdk.Log
 
             // Anonymous is recorded when no account is in session; the insert runs synchronously
             // and any database failure reaches the caller.
-            UnigateObject.Insert("Log")
+            TalnovioObject.Insert("Log")
                 .Column("ApplicationServer", "IIS")
                 .Column("ApplicationName", "JALNOREL")
                 .Column("ServiceIp", "")

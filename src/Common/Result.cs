@@ -1,0 +1,8 @@
+namespace JALNOREL.Common.Result
+{
+    public enum ResultCode
+    {
+        Success,
+        Error
+    }
+}
