@@ -42,9 +42,8 @@ namespace Jalnorel.Sdk.Log
 
             string strHostName = Dns.GetHostName();
 
-            // Takes the second address of the host, not of the user; a host with fewer than two
-            // addresses throws here.
-            string iPAddress = Dns.GetHostAddresses(strHostName).GetValue(1).ToString();
+            // Takes the first address of the host, not of the user.
+            string iPAddress = Dns.GetHostAddresses(strHostName).GetValue(0).ToString();
 
             // Anonymous is recorded when no account is in session; the insert runs synchronously
             // and any database failure reaches the caller.
