@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Web;
@@ -241,9 +240,8 @@ namespace JALNORELServiceLibrary
                     }
                 }
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                Trace.TraceError(exception.ToString());
                 return new MDataSourceResult { ResultCode = ResultCode.Error };
             }
         }
