@@ -13,5 +13,5 @@ as_postgres() { (cd / && runuser -u postgres -- psql -v ON_ERROR_STOP=1 -qAt -c 
 [ "$(as_postgres "SELECT 1 FROM pg_roles WHERE rolname = 'jalnorel'")" = 1 ] || as_postgres "CREATE ROLE jalnorel LOGIN PASSWORD 'jalnorel'"
 [ "$(as_postgres "SELECT 1 FROM pg_database WHERE datname = 'jalnorel'")" = 1 ] || as_postgres "CREATE DATABASE jalnorel OWNER jalnorel"
 for sql in src/Tables.sql "$@"; do
-  PGPASSWORD=jalnorel psql -h localhost -U jalnorel -d jalnorel -v ON_ERROR_STOP=1 -q -f "$sql"
+  PGPASSWORD=jalnorel PGOPTIONS="--client-min-messages=warning" psql -h localhost -U jalnorel -d jalnorel -v ON_ERROR_STOP=1 -q -f "$sql"
 done

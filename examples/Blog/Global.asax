@@ -1,0 +1,1 @@
+<%@ Application Inherits="Blog.Host.Global" Language="C#" %>
