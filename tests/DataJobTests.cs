@@ -81,8 +81,7 @@ namespace Jalnorel.Sdk.Tests
             var row = result.Results.Single().ToCollection<Item>().Single();
             Assert.Equal(new object[] { "Epsilon", 50, UserId }, new object[] { row.Title, row.Price, row.CreatedBy });
             Assert.EndsWith(".png", row.Photo);
-            var folder = Environment.GetEnvironmentVariable("JALNOREL_UPLOADS") ?? Path.Combine(Path.GetTempPath(), "jalnorel-uploads");
-            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(folder, row.Photo)));
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(JALNORELServiceLibrary.DataSourceManagerService.UploadFolder, row.Photo)));
             Assert.Equal(5L, Database.Scalar("SELECT COUNT(*) FROM TestItem"));
         }
 

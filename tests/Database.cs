@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Web;
+using JALNORELServiceLibrary;
 using Npgsql;
 using Xunit;
 
@@ -16,8 +17,6 @@ namespace Jalnorel.Sdk.Tests
     /// </summary>
     public static class Database
     {
-        public static readonly string ConnectionString = Environment.GetEnvironmentVariable("JALNOREL_DB") ?? "Host=localhost;Username=jalnorel;Password=jalnorel;Database=jalnorel";
-
         public static void Reset()
         {
             Run(@"DROP TABLE IF EXISTS TestItem, TestItemHistory, TestCategory;
@@ -34,17 +33,12 @@ namespace Jalnorel.Sdk.Tests
 
         public static void Run(string sql)
         {
-            using (var connection = new NpgsqlConnection(ConnectionString))
-            using (var command = new NpgsqlCommand(sql, connection))
-            {
-                connection.Open();
-                command.ExecuteNonQuery();
-            }
+            Scalar(sql);
         }
 
         public static object Scalar(string sql)
         {
-            using (var connection = new NpgsqlConnection(ConnectionString))
+            using (var connection = new NpgsqlConnection(DataSourceManagerService.ConnectionString))
             using (var command = new NpgsqlCommand(sql, connection))
             {
                 connection.Open();

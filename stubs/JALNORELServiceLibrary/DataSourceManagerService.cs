@@ -19,12 +19,12 @@ namespace JALNORELServiceLibrary
 {
     public class DataSourceManagerService : IDataSourceManagerService
     {
-        private static string ConnectionString
+        public static string ConnectionString
         {
             get { return Environment.GetEnvironmentVariable("JALNOREL_DB") ?? "Host=localhost;Username=jalnorel;Password=jalnorel;Database=jalnorel"; }
         }
 
-        private static string UploadFolder
+        public static string UploadFolder
         {
             get { return Environment.GetEnvironmentVariable("JALNOREL_UPLOADS") ?? Path.Combine(Path.GetTempPath(), "jalnorel-uploads"); }
         }
