@@ -129,10 +129,9 @@ namespace Jalnorel.Sdk
         private IEnumerable<Filter> MergeWhereClauses(IEnumerable<Filter> filter)
         {
             if (filter == null) return Filters;
-            // A filter counts as a duplicate when Column and Value match an existing one, whatever
-            // its Criteria. So WhereEqualTo("a", 1) then WhereNotEqualTo("a", 1) keeps only the
-            // "=" filter. An existing filter with a null Column or Value makes this throw.
-            return Filters.Concat(filter.Where(p => !Filters.Any(x => x.Column.Equals(p.Column) && x.Value.Equals(p.Value))));
+            // A filter counts as a duplicate when Column, Criteria and Value match an existing one.
+            // An existing filter with a null Column makes this throw.
+            return Filters.Concat(filter.Where(p => !Filters.Any(x => x.Column.Equals(p.Column) && x.Criteria == p.Criteria && Equals(x.Value, p.Value))));
         }
 
         public JSonObject ToJsonObject()

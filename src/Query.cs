@@ -143,18 +143,16 @@ namespace Jalnorel.Sdk
         #region merge clauses
 
         /// <summary>
-        /// Appends only filters whose column and value pair is not already present, so repeating
-        /// the same condition on a chain adds it once. Two filters on the same column with
-        /// different values are both kept.
+        /// Appends only filters whose column, criteria and value are not already present, so
+        /// repeating the same condition on a chain adds it once. Two filters on the same column
+        /// with different criteria or values are both kept.
         /// </summary>
         private IEnumerable<Filter> MergeWhereClauses(IEnumerable<Filter> filter) {
             if (filter == null) return Filters;
 
             return Filters.Concat(filter.Where(p => {
                 return !Filters.Any(x => {
-                    // Value.Equals is called on the existing filter, so an existing filter with a
-                    // null Value throws here when a new filter is merged.
-                    return x.Column.Equals(p.Column) && (x.Value).Equals(p.Value);
+                    return x.Column.Equals(p.Column) && x.Criteria == p.Criteria && Equals(x.Value, p.Value);
                 });
             }));
         }

@@ -31,14 +31,14 @@ namespace Jalnorel.Sdk
             return new List<T>();
         }
         public static T FirstOrDefault<T>(this Query query) {
-            // Limit(1) is applied before the predicate runs, so the predicate only sees the first
-            // row the service returns, not the whole result.
             query = query.Limit(1);
             return query.ToList<T>().FirstOrDefault();
         }
 
+        /// <summary>
+        /// No limit is sent, so the predicate sees every row the service returns.
+        /// </summary>
         public static T FirstOrDefault<T>(this Query query, Func<T,bool> predicate) {
-            query = query.Limit(1);
             return query.ToList<T>().FirstOrDefault(predicate);
         }
 
@@ -51,7 +51,6 @@ namespace Jalnorel.Sdk
         }
 
         public static T SingleOrDefault<T>(this Query query, Func<T, bool> predicate) {
-            query = query.Limit(1);
             return query.ToList<T>().SingleOrDefault(predicate);
         }
 

@@ -217,9 +217,9 @@ namespace Jalnorel.Sdk
         private IEnumerable<Filter> MergeWhereClauses(IEnumerable<Filter> filter)
         {
             if (filter == null) return Filters;
-            // A duplicate is the same Column and Value, with Criteria ignored. A null Column or
-            // Value on an existing filter throws here.
-            return Filters.Concat(filter.Where(p => !Filters.Any(x => x.Column.Equals(p.Column) && x.Value.Equals(p.Value))));
+            // A duplicate is the same Column, Criteria and Value. A null Column on an existing
+            // filter throws here.
+            return Filters.Concat(filter.Where(p => !Filters.Any(x => x.Column.Equals(p.Column) && x.Criteria == p.Criteria && Equals(x.Value, p.Value))));
         }
 
         public Update Files(HttpFileCollectionBase httpFileCollection)

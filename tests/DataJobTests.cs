@@ -43,6 +43,8 @@ namespace Jalnorel.Sdk.Tests
             var secondPage = query.Paging(2, 2).ToList<ItemView>().Single();
             Assert.Equal(new object[] { "Beta", "Kitap", 20 }, new object[] { secondPage.Title, secondPage.CategoryName, secondPage.Price });
             Assert.Equal("Delta", query.FirstOrDefault<ItemView>().Title);
+            Assert.Equal("Beta", query.FirstOrDefault<ItemView>(i => i.Price == 20).Title);
+            Assert.Equal("Gamma", query.SingleOrDefault<ItemView>(i => i.Price == 30).Title);
             Assert.Equal("Müzik", query.Where("TestItem.Title", "Gamma").SingleOrDefault<ItemView>().CategoryName);
 
             var table = query.ToDataTable();
@@ -70,6 +72,8 @@ namespace Jalnorel.Sdk.Tests
             Assert.Equal(80L, Database.Scalar("SELECT SUM(Price) FROM TestItem WHERE Title <> 'Beta'"));
             var history = TalnovioObject.Query("TestItem").History().ToList<Item>().Single();
             Assert.Equal(new object[] { "Beta", 20 }, new object[] { history.Title, history.Price });
+            var update = TalnovioObject.Update("TestItem").Column("Slug", "x").WhereGreaterOrEqual("Price", 40).WhereNotEqualTo("Price", 40);
+            Assert.Equal("Beta", update.Execute().Results.Single().Rows.Cast<System.Data.DataRow>().Single()["Title"]);
         }
 
         [Fact]
@@ -103,6 +107,8 @@ namespace Jalnorel.Sdk.Tests
             Assert.Equal(2, result.Results.Single().Rows.Count);
             Assert.Equal(new[] { "Alpha", "Beta" }, TalnovioObject.Query("TestItem").Sort("Title").ToList<Item>().Select(i => i.Title));
             Assert.Equal(2L, Database.Scalar("SELECT COUNT(*) FROM TestItemHistory"));
+            var delete = TalnovioObject.Delete("TestItem").WhereGreaterOrEqual("Price", 10).WhereNotEqualTo("Price", 10);
+            Assert.Equal("Beta", delete.Execute().Results.Single().Rows.Cast<System.Data.DataRow>().Single()["Title"]);
         }
 
         [Fact]

@@ -17,18 +17,18 @@ namespace Jalnorel.Sdk.Tests
         [Fact]
         public void BuildersMergeRepeatedClausesOnce()
         {
-            var query = TalnovioObject.Query("TestItem").Where("Price", 10).Where("Price", 10).Where("Price", 20)
+            var query = TalnovioObject.Query("TestItem").Where("Price", null).Where("Price", 10).Where("Price", 10).Where("Price", 20).WhereNotEqualTo("Price", 20)
                 .Column("Title").Column("Price").Column("Title").Column("Title", "Name")
                 .Join("TestCategory", "c.Id = TestItem.CategoryId").Join("TestTag", JoinType.InnerJoin, "t.Id = TestItem.Id", "t")
                 .SortAsc("Title").SortAsc("Title").ToJsonObject();
-            Assert.Equal(new object[] { 10, 20 }, query.Filters.Select(f => f.Value));
+            Assert.Equal(new[] { "=", "=10", "=20", "<>20" }, query.Filters.Select(f => f.Criteria + f.Value));
             Assert.Equal(new[] { "Title", "Price", "Title" }, query.Columns.Select(c => c.Name));
             Assert.Equal(new[] { "TestItem", "TestCategory", "TestTag" }, query.Lists.Select(l => l.Name));
             Assert.Single(query.Sorting);
 
             var update = TalnovioObject.Update("TestItem").Column("Price", 1).Column("Price", 2).Where("Id", 1).WhereNotEqualTo("Id", 1).ToJsonObject();
             Assert.Equal("1", update.Columns.Single().Value);
-            Assert.Equal("=", update.Filters.Single().Criteria);
+            Assert.Equal(new[] { "=", "<>" }, update.Filters.Select(f => f.Criteria));
             Assert.Single(TalnovioObject.Delete("TestItem").Where("Id", 1).Where("Id", 1).ToJsonObject().Filters);
             Assert.Equal(1, TalnovioObject.Insert("TestItem").Column("Price", 1).Column("Price", 2).ToJsonObject().Columns.Single().Value);
         }
