@@ -37,12 +37,12 @@ namespace Jalnorel.Sdk
         }
         
         public Query Column(params string[] columns) {
-            var distinctColumn = columns.Select(s => new Column(s)).ToList();
-            return new Query(this, column: distinctColumn);
+            var columnList = columns.Select(s => new Column(s)).ToList();
+            return new Query(this, column: columnList);
         }
 
         public Query History(bool isLive) {
-            return new Query(this, islLive: isLive);
+            return new Query(this, isLive: isLive);
         }
 
         public Query History() {
@@ -57,8 +57,7 @@ namespace Jalnorel.Sdk
         public int Count() {
             // Sends the query flagged as distinct and count, and reads the single integer the
             // service returns; yields 0 when the call fails or returns no table.
-            var count = new Query(this, distinct: true, count: true).ToList<int>().FirstOrDefault();
-            return count;
+            return new Query(this, distinct: true, count: true).ToList<int>().FirstOrDefault();
         }
 
         public bool Any() {
@@ -162,7 +161,7 @@ namespace Jalnorel.Sdk
 
             return Sorting.Concat(sorting.Where(p => {
                 return !Sorting.Any(x => {
-                    return x.Column.Equals(p.Column) && (x.Direction).Equals(p.Direction);
+                    return x.Column.Equals(p.Column) && x.Direction.Equals(p.Direction);
                 });
             }));
         }
@@ -185,7 +184,7 @@ namespace Jalnorel.Sdk
 
             return Lists.Concat(list.Where(p => {
                 return !Lists.Any(x => {
-                    return x.Name.Equals(p.Name) && (x.JoinType).Equals(p.JoinType) && (x.ShortName).Equals(p.ShortName);
+                    return x.Name.Equals(p.Name) && x.JoinType.Equals(p.JoinType) && x.ShortName.Equals(p.ShortName);
                 });
             }));
         }
@@ -211,7 +210,7 @@ namespace Jalnorel.Sdk
         /// passed; a null argument means "keep the source value". The lists are shared with the
         /// source until a merge replaces them with a new list.
         /// </summary>
-        private Query(Query source, IEnumerable<Filter> filter = null, IEnumerable<Sorting> sort = null, Paging paging = null, int? limit = null, bool? distinct = null, IEnumerable<List> lists = null, IEnumerable<Column> column = null, bool? count = null, bool ? islLive = null) {
+        private Query(Query source, IEnumerable<Filter> filter = null, IEnumerable<Sorting> sort = null, Paging paging = null, int? limit = null, bool? distinct = null, IEnumerable<List> lists = null, IEnumerable<Column> column = null, bool? count = null, bool? isLive = null) {
             if (source == null) {
                 throw new ArgumentNullException("source");
             }
@@ -220,7 +219,6 @@ namespace Jalnorel.Sdk
             SqlLimit = source.SqlLimit;
             Lists = source.Lists;
             SqlDistinct = source.SqlDistinct;
-            Lists = source.Lists;
             Columns = source.Columns;
             SqlPaging = source.SqlPaging;
             SqlCount = source.SqlCount;
@@ -248,8 +246,8 @@ namespace Jalnorel.Sdk
                 SqlDistinct = distinct.ToModel<bool>();
             }
 
-            if(islLive.HasValue)
-                IsHistory = islLive.ToModel<bool>();
+            if(isLive.HasValue)
+                IsHistory = isLive.ToModel<bool>();
 
             if(count.HasValue)
                 SqlCount = count.ToModel<bool>();
