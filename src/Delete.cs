@@ -44,7 +44,7 @@ namespace Jalnorel.Sdk
             List = source.List;
             Filters = source.Filters;
 
-            if (!(list == null))
+            if (list != null)
             {
                 List = list;
             }
@@ -56,8 +56,7 @@ namespace Jalnorel.Sdk
 
         public Delete WhereEqualTo(string key, object value)
         {
-            var f = new
-                    Filter
+            var f = new Filter
             {
                 Column = key,
                 Criteria = "=",
@@ -79,8 +78,7 @@ namespace Jalnorel.Sdk
         /// </summary>
         public Delete WhereNotEqualTo(string key, object value)
         {
-            var f = new
-                  Filter
+            var f = new Filter
             {
                 Column = key,
                 Criteria = "<>",
@@ -95,8 +93,7 @@ namespace Jalnorel.Sdk
         /// </summary>
         public Delete WhereGreaterOrEqual(string key, object value)
         {
-            var f = new
-                 Filter
+            var f = new Filter
             {
                 Column = key,
                 Criteria = ">=",
@@ -112,8 +109,7 @@ namespace Jalnorel.Sdk
         /// </summary>
         public Delete WhereLike(string key, object value)
         {
-            var f = new
-                 Filter
+            var f = new Filter
             {
                 Column = key,
                 Criteria = "LIKE",

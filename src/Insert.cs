@@ -31,15 +31,13 @@ namespace Jalnorel.Sdk
         {
             // Unlike Update, the value keeps its own type; only null is replaced by an empty
             // string.
-            var k = new
-
-       Column()
+            var column = new Column()
             {
                 Name = columnName,
                 Value = value.IsNull() ? String.Empty : value
             };
 
-            return new Insert(this, new List<Column> { k }, null);
+            return new Insert(this, new List<Column> { column }, null);
         }
 
         public Insert User(string userContentId)

@@ -14,8 +14,7 @@ namespace Jalnorel.Sdk
             if (listName.IsNull()) {
                 throw new ArgumentNullException("listName", "DataSource Query oluşturuabilmek için bir liste adı girmelisiniz.");
             }
-            var query = new Query(listName);
-            return query;
+            return new Query(listName);
         }
 
 
@@ -24,8 +23,7 @@ namespace Jalnorel.Sdk
             if (listName.IsNull()) {
                 throw new ArgumentNullException("listName","DataSource insert oluşturuabilmek için bir liste adı girmelisiniz.");
             }
-            var insert = new Insert(listName);
-            return insert;
+            return new Insert(listName);
         }
 
         /// <summary>
@@ -53,8 +51,7 @@ namespace Jalnorel.Sdk
             if (listName.IsNull()) {
                 throw new ArgumentNullException("listName", "DataSource update oluşturuabilmek için bir liste adı girmelisiniz.");
             }
-            var update = new Update(listName);
-            return update;
+            return new Update(listName);
         }
 
         public static Delete Delete(string listName) {
@@ -62,8 +59,7 @@ namespace Jalnorel.Sdk
             if (listName.IsNull()) {
                 throw new ArgumentNullException("listName", "DataSource update oluşturuabilmek için bir liste adı girmelisiniz.");
             }
-            var delete = new Delete(listName);
-            return delete;
+            return new Delete(listName);
         }
 
         public static MDataSourceResult Exec(JSonObject jSonObject) {

@@ -46,15 +46,13 @@ namespace Jalnorel.Sdk
         public Update Column(string columnName, object value)
         {
             // The value is stored as its ToString() text, and null becomes an empty string.
-            var k = new
+            var column = new Column()
+            {
+                Name = columnName,
+                Value = value.IsNull() ? String.Empty : value.ToString()
+            };
 
-                Column()
-                {
-                    Name = columnName,
-                    Value = value.IsNull() ? String.Empty : value.ToString()
-                };
-
-            return new Update(this, null, new List<Column> { k }, null);
+            return new Update(this, null, new List<Column> { column }, null);
         }
 
 
@@ -93,7 +91,7 @@ namespace Jalnorel.Sdk
             {
                 Filters = new List<Filter>(MergeWhereClauses(filters));
             }
-            if (!(list == null))
+            if (list != null)
             {
                 List = list;
             }
