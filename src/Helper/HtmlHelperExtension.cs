@@ -79,9 +79,7 @@ namespace Jalnorel.Sdk.Helper
                     // A default KeyValuePair has a null Key, which is how "no match" is detected.
                     if (extension.Key != null)
                     {
-                        IExtension item = extension.Value;
-
-                        controllerAction = new KeyValuePair<string, string>(item.PostControllerAction.Key, item.PostControllerAction.Value);
+                        controllerAction = extension.Value.PostControllerAction;
                     }
                 }
             }
